@@ -855,7 +855,7 @@ internal class JobsDispatcher
 		while (true)
 		{
 			bool bContinue = true;
-			for (int i = 0; i < NumThreads; i++)
+			for (int i = 0; i < threads.Length; i++)
 			{
 				if (threads[i].IsAlive)
 				{
