@@ -13,6 +13,9 @@ namespace DropPrintCS
         [STAThread]
         private static void Main()
         {
+            // Mono's WCF client would post its completions to this thread while a button's sync
+            // call (Test connection) waits on it.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new DropZoneCS());
