@@ -7,7 +7,6 @@ using Xunit;
 
 namespace DropPrintCS.Tests
 {
-    [Collection("Registry")]
     public class JobTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "dropprint-jobs-" + Guid.NewGuid().ToString("N"));
