@@ -130,32 +130,33 @@ namespace DropPrintCS.Tests
         [Fact]
         public void ExitStopsTheJobsAlsoAfterMaxThreadsWasRaised()
         {
-            Exception failure = null;
-            var thread = new Thread(() =>
+            // Application.Exit ends the message loops of its domain, so it runs in one of its own.
+            var domain = AppDomain.CreateDomain("exit", null, AppDomain.CurrentDomain.SetupInformation);
+            try
             {
-                try
-                {
-                    Helpers.ResetRegistry(("MaxThreads", "1"));
-                    var zone = Helpers.OpenZone();
-                    Thread.Sleep(1500);
-                    using (var rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Helpers.Key))
-                        rk.SetValue("MaxThreads", "4");
-                    Helpers.Call(zone, "UpdateValues");
-                    Helpers.Call(zone, "exitToolStripMenuItem_Click", null, EventArgs.Empty);
+                domain.DoCallBack(ExitAfterRaisingMaxThreads);
+                Assert.Equal("stopped", domain.GetData("jobs"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
 
-                    var dispatcher = Helpers.Field<JobsDispatcher>(zone, "JobsDisp");
-                    Assert.False(Helpers.Field<Thread>(dispatcher, "_collectFilesThread").IsAlive);
-                    Assert.True(zone.shouldStop);
-                    Assert.NotNull(Helpers.RegistryValue("LastJobID"));
-                }
-                catch (Exception ex)
-                {
-                    failure = ex;
-                }
-            });
-            thread.Start();
-            Assert.True(thread.Join(30000));
-            Assert.Null(failure);
+        private static void ExitAfterRaisingMaxThreads()
+        {
+            Helpers.ResetRegistry(("MaxThreads", "1"));
+            var zone = Helpers.OpenZone();
+            Thread.Sleep(1500);
+            using (var rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Helpers.Key))
+                rk.SetValue("MaxThreads", "4");
+            Helpers.Call(zone, "UpdateValues");
+            Helpers.Call(zone, "exitToolStripMenuItem_Click", null, EventArgs.Empty);
+
+            var dispatcher = Helpers.Field<JobsDispatcher>(zone, "JobsDisp");
+            bool stopped = !Helpers.Field<Thread>(dispatcher, "_collectFilesThread").IsAlive && zone.shouldStop
+                && Helpers.RegistryValue("LastJobID") != null;
+            AppDomain.CurrentDomain.SetData("jobs", stopped ? "stopped" : "running");
         }
     }
 }
