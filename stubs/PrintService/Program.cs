@@ -75,8 +75,6 @@ namespace PrintService
             if (https)
             {
                 MakeCertificate(new Uri(prefix.Replace("*", "localhost").Replace("+", "localhost")).Port);
-                listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
-                listener.Realm = "PrintService";
             }
             listener.Start();
             new Thread(Printer) { IsBackground = true }.Start();
@@ -84,8 +82,7 @@ namespace PrintService
 
             while (true)
             {
-                var context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Handle(context, https));
+                Handle(listener.GetContext(), https);
             }
         }
 
@@ -109,20 +106,17 @@ namespace PrintService
         {
             try
             {
-                if (https)
-                {
-                    var identity = context.User?.Identity as HttpListenerBasicIdentity;
-                    if (identity == null || identity.Name != _user || identity.Password != _password)
-                    {
-                        Console.WriteLine("refused: wrong user name or password");
-                        context.Response.StatusCode = 401;
-                        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"PrintService\"");
-                        context.Response.Close();
-                        return;
-                    }
-                }
+                // The whole request is read before any answer, so that the connection stays usable.
                 var request = new XmlDocument();
-                request.Load(context.Request.InputStream);
+                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                if (https && !Authorized(context.Request.Headers["Authorization"]))
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"PrintService\"");
+                    context.Response.Close();
+                    return;
+                }
+                request.LoadXml(body);
                 var ns = new XmlNamespaceManager(request.NameTable);
                 ns.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
                 var operation = request.SelectSingleNode("/s:Envelope/s:Body/*", ns) as XmlElement;
@@ -150,6 +144,26 @@ namespace PrintService
                 Console.WriteLine("request failed: " + ex.Message);
                 try { context.Response.Abort(); } catch { }
             }
+        }
+
+        /// <summary>HTTP Basic: "Basic " and the Base64 of user:password.</summary>
+        private static bool Authorized(string header)
+        {
+            if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+                return false;
+            string pair;
+            try
+            {
+                pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim()));
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            if (pair == _user + ":" + _password)
+                return true;
+            Console.WriteLine("refused: wrong user name or password");
+            return false;
         }
 
         private static string Arg(XmlElement operation, string name)

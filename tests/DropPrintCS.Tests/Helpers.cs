@@ -20,6 +20,12 @@ namespace DropPrintCS.Tests
     {
         internal const string Key = "Software\\GalviVel\\DropPrintCS";
 
+        static Helpers()
+        {
+            // As Program.Main does: the WCF client's completions must not wait for a form's thread.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+
         /// <summary>Starts from an empty key holding only the given values.</summary>
         internal static void ResetRegistry(params (string Name, object Value)[] values)
         {
@@ -160,14 +166,14 @@ namespace DropPrintCS.Tests
             Output = Helpers.NewFolder("printed");
             Url = "https://localhost:" + port + "/PDFPrintServiceCSSOAP";
 
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(PrintServiceFixture).Assembly.Location), "PrintService.exe");
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PrintService.exe");
             _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --prefix https://localhost:" + port + "/ --profiles \""
                 + profiles + "\" --output \"" + Output + "\"")
-            { UseShellExecute = false, RedirectStandardOutput = true });
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             string line = _process.StandardOutput.ReadLine();
-            Assert.StartsWith("print service listening", line);
-            _process.OutputDataReceived += (s, e) => { };
-            _process.BeginOutputReadLine();
+            Assert.True(line != null && line.StartsWith("print service listening"), line ?? _process.StandardError.ReadToEnd());
+            new Thread(() => _process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            new Thread(() => _process.StandardError.ReadToEnd()) { IsBackground = true }.Start();
 
             ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
         }
