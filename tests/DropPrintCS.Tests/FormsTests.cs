@@ -65,19 +65,8 @@ namespace DropPrintCS.Tests
         [Fact]
         public void AutoStartWritesAndRemovesTheRunValue()
         {
-            // The Run value names the entry assembly, which a test host lacks: a domain that has
-            // run an executable has one, as the started program has.
-            var domain = AppDomain.CreateDomain("entry", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicMan.exe"));
-                domain.DoCallBack(ToggleAutoStartTwice);
-                Assert.Equal("True False", domain.GetData("runValueExists"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            // The Run value names the entry assembly.
+            Assert.Equal("True False", Helpers.InEntryDomain(ToggleAutoStartTwice));
         }
 
         private static void ToggleAutoStartTwice()
@@ -93,7 +82,7 @@ namespace DropPrintCS.Tests
                     exists.Add(File.Exists(run.GetValue("DropPrintCS") as string).ToString());
             }
             zone.Close();
-            AppDomain.CurrentDomain.SetData("runValueExists", string.Join(" ", exists));
+            AppDomain.CurrentDomain.SetData("result", string.Join(" ", exists));
         }
 
         [Fact]

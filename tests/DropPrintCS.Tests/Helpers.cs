@@ -111,6 +111,28 @@ namespace DropPrintCS.Tests
             return texts;
         }
 
+        /// <summary>
+        /// Runs a static method in a new domain and returns what it stored with SetData under
+        /// "result". The domain first runs an executable, so that it has the entry assembly that
+        /// a test host lacks and the started program has.
+        /// </summary>
+        internal static string InEntryDomain(CrossAppDomainDelegate method, params (string Name, string Value)[] data)
+        {
+            var domain = AppDomain.CreateDomain("entry", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicMan.exe"));
+                foreach (var (name, value) in data)
+                    domain.SetData(name, value);
+                domain.DoCallBack(method);
+                return (string)domain.GetData("result");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         /// <summary>A drop zone as the program starts it, shown, so that its Load has run.</summary>
         internal static DropZoneCS OpenZone()
         {
