@@ -56,6 +56,7 @@ namespace DropPrintCS
         {
             InitializeComponent();
             FormClosing += DropZone_FormClosing;
+            ToolTipsTimer.Tick += ToolTipsTimer_Tick;
             WindowsPosition.LoadPosition(Properties.Resources.RegistryKey + Properties.Resources.AppName, "", this);
             toolTipDropZone.AutomaticDelay = 1000;
             toolTipDropZone.AutoPopDelay = 5000;
