@@ -120,16 +120,7 @@ namespace DropPrintCS.Tests
         public void ExitStopsTheJobsAlsoAfterMaxThreadsWasRaised()
         {
             // Application.Exit ends the message loops of its domain, so it runs in one of its own.
-            var domain = AppDomain.CreateDomain("exit", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.DoCallBack(ExitAfterRaisingMaxThreads);
-                Assert.Equal("stopped", domain.GetData("jobs"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal("stopped", Helpers.InEntryDomain(ExitAfterRaisingMaxThreads));
         }
 
         private static void ExitAfterRaisingMaxThreads()
@@ -145,7 +136,7 @@ namespace DropPrintCS.Tests
             var dispatcher = Helpers.Field<JobsDispatcher>(zone, "JobsDisp");
             bool stopped = !Helpers.Field<Thread>(dispatcher, "_collectFilesThread").IsAlive && zone.shouldStop
                 && Helpers.RegistryValue("LastJobID") != null;
-            AppDomain.CurrentDomain.SetData("jobs", stopped ? "stopped" : "running");
+            AppDomain.CurrentDomain.SetData("result", stopped ? "stopped" : "running");
         }
     }
 }
