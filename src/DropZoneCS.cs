@@ -184,7 +184,7 @@ namespace DropPrintCS
                             foreach (var profile in profiles)
                             {
                                 if (profile == null)
-                                    return;
+                                    continue;
                                 Profiles.Add(profile.Name);
                             }
                         }
@@ -267,6 +267,7 @@ namespace DropPrintCS
         private void DropZone_FormClosing(object sender, FormClosingEventArgs e)
         {
             shouldStop = true;
+            shouldStopMonitoring = true;
             JobsDisp.Stop();
             WindowsPosition.SavePosition(Properties.Resources.RegistryKey + Properties.Resources.AppName, "", this);
         }
@@ -466,6 +467,7 @@ namespace DropPrintCS
                                 sp.DefaultProfile = DefaultProfile;
                                 sp.Profiles = Profiles;
                                 sp.ShowDialog();
+                                sp.Dispose();
                             }
                             SearchSelectedPrinter();
 
@@ -521,7 +523,7 @@ namespace DropPrintCS
                                                         {
                                                             foreach (string path2 in paths2)
                                                             {
-                                                                if (!string.IsNullOrWhiteSpace(path2))
+                                                                if (!string.IsNullOrWhiteSpace(path2) && Path.GetExtension(path2).ToLower() == ".pdf")
                                                                 {
                                                                     JobsDisp.CreateJobs(0, path2.Trim(), action, customProfile, copies, selectedPaperTray, showPreview, false);
                                                                 }
@@ -532,14 +534,20 @@ namespace DropPrintCS
                                                 }
                                             }
                                         }
-                                        catch { }
+                                        catch (Exception ex)
+                                        {
+                                            MessageBoxEx.Show(this, ex.Message, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+                                        }
                                     }
                                 }
                             }
                         }
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBoxEx.Show(this, ex.Message, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+                }
                 finally
                 {
                     timer?.Dispose();
@@ -616,6 +624,7 @@ namespace DropPrintCS
             var info = new Info();
             SetLocation(info);
             info.ShowDialog();
+            info.Dispose();
             Visible = true;
         }
 
@@ -627,6 +636,7 @@ namespace DropPrintCS
                 var old = Visible;
                 Visible = false;
                 profilesForm.ShowDialog();
+                profilesForm.Dispose();
                 if (old)
                     Visible = true;
                 UpdateValues();
@@ -663,7 +673,7 @@ namespace DropPrintCS
                     JobsDisp.NumThreads = MaxThreads;
                     JobsDisp.ProcessingTimeout = ProcessingTimeout;
 
-                    lock (JobsDisp.Client)
+                    lock (JobsDisp.jobs)
                     {
                         JobsDisp.Client = Client;
                     }
@@ -788,6 +798,8 @@ namespace DropPrintCS
             }
             if (bval)
             {
+                if (shouldStopMonitoring)
+                    MonitoringFolderThread?.Join();
                 shouldStopMonitoring = false;
                 MonitoringFolderThread = new Thread(MonitoringFolder);
                 MonitoringFolderThread.Start();
@@ -824,6 +836,7 @@ namespace DropPrintCS
                 key?.SetValue(Properties.Resources.AppName, Assembly.GetEntryAssembly().Location);
             else
                 key?.DeleteValue(Properties.Resources.AppName, false);
+            key?.Close();
         }
 
         private void configurationToolStripMenuItem_Click(object sender, EventArgs e)
@@ -834,6 +847,7 @@ namespace DropPrintCS
                 var old = Visible;
                 Visible = false;
                 profilesForm.ShowDialog();
+                profilesForm.Dispose();
                 if (old)
                     Visible = true;
             }
@@ -865,7 +879,10 @@ namespace DropPrintCS
                     {
                         System.Diagnostics.Process.Start(logpath);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageBoxEx.Show(this, ex.Message, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+                    }
                 }
                 else
                     MessageBoxEx.Show(this, Properties.Resources.mesNoErrors, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -1204,7 +1221,7 @@ namespace DropPrintCS
 
         private static bool RemoteCertValidation(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
         private void labelDropTarget_EnabledChanged(object sender, EventArgs e)

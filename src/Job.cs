@@ -43,7 +43,7 @@ internal class Log
 			{
 				try
 				{
-					if (Path != null)
+					if (!string.IsNullOrEmpty(Path))
 					{
 						Directory.CreateDirectory(Path);
 					}
@@ -532,25 +532,8 @@ public class Job : IDisposable
 		#endregion
 
 		#region stopped
-		// A successful delete marks the job finished and returns. Mailing is then skipped, and the
-		// dispatcher logs the job without its error. If the delete fails, the job stays stopped.
-		if (Status == JobStatus.stopped)
-		{
-			if (DeleteInFile)
-			{
-				try
-				{
-					File.Delete(FilePath);
-					AddRecordToLog(2, "EVENT", Properties.Resources.eventDeleted, FilePath, JobName, Profile, "Ok", "", "");
-					Status = JobStatus.finished;
-					return;
-				}
-				catch
-				{
-					AddRecordToLog(2, "ERROR", Properties.Resources.FileIsBlocked, FilePath, JobName, Profile, "", "", "");
-				}
-			}
-		}
+		// A stopped job keeps its input file, also with DeleteInFile, and stays stopped, so the
+		// dispatcher logs it with its error.
 		#endregion
 
 		#region finished
@@ -847,7 +830,7 @@ internal class JobsDispatcher
 			threads[i] = new System.Threading.Thread(ProcessJobs)
 			{
 				CurrentCulture = System.Threading.Thread.CurrentThread.CurrentCulture,
-				CurrentUICulture = System.Threading.Thread.CurrentThread.CurrentCulture
+				CurrentUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture
 			};
 			threads[i].Start();
 		}
@@ -967,9 +950,10 @@ internal class JobsDispatcher
 				}
 				else
 				{
-					// A job with no attempts left stays in the dictionary, but GetNextJob no
-					// longer returns it.
-					if (job.CountAttempts >= job.MaxAttempts)
+					// Each step that leaves the job unfinished uses up an attempt. A job with no
+					// attempts left is logged with its error and stays in the dictionary, but
+					// GetNextJob no longer returns it.
+					if (++job.CountAttempts >= job.MaxAttempts)
 					{
 						if (!string.IsNullOrWhiteSpace(job.Error))
 						{
@@ -983,8 +967,8 @@ internal class JobsDispatcher
 						{
 							lock (jobs)
 							{
-								// With WaitingTime 10, the job becomes eligible 10 seconds from
-								// now. While CountAttempts is 0, GetNextJob ignores this time.
+								// With WaitingTime 10, the job becomes eligible again 10 seconds
+								// from now.
 								jobs[job.FilePath].allowedStartTime = DateTime.Now.AddSeconds(job.WaitingTime);
 								jobs[job.FilePath].CountAttempts = job.CountAttempts;
 							}
@@ -993,7 +977,8 @@ internal class JobsDispatcher
 							{
 								lock (alreadyAddedError)
 								{
-									alreadyAddedError.Add(errEvent.FullDescription);
+									if (IsUsingLog && (LogType == 0 || LogType == errEvent.TypeMessage))
+										alreadyAddedError.Add(errEvent.FullDescription);
 								}
 							}
 						}

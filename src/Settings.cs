@@ -105,6 +105,7 @@ namespace DropPrintCS
                 // Autostart
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 string existingPath = (rk.GetValue(Properties.Resources.AppName, "")).ToString();
+                rk.Close();
                 // The checkbox is ticked only when the Run entry points at a file that still
                 // exists, so an entry left behind by a moved or deleted executable shows as off.
                 this.chkAutoStartApp.Checked = File.Exists(existingPath);
@@ -146,6 +147,7 @@ namespace DropPrintCS
                 }
 
                 this.chkDisableLog.Checked = rebootKey.GetValue("DisableLog", "false").ToString().ToLower() == "true";
+                chkDisableLog_CheckedChanged(null, EventArgs.Empty);
                 // cmbType has two items, so the stored "1" default picks the second; a non-numeric
                 // or out-of-range value falls back to the first.
                 try { this.cmbType.SelectedIndex = Convert.ToInt32(rebootKey.GetValue("LogType", "1").ToString()); }
@@ -250,11 +252,13 @@ namespace DropPrintCS
             {
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 rk.SetValue(Properties.Resources.AppName, Assembly.GetEntryAssembly().Location);
+                rk.Close();
             }
             else
             {
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 rk.DeleteValue(Properties.Resources.AppName, false);
+                rk.Close();
             }
 
             // Web Service Client 
@@ -295,7 +299,10 @@ namespace DropPrintCS
                         // nothing was written.
                         System.Diagnostics.Process.Start(logFolder);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageBoxEx.Show(this, ex.Message, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+                    }
                 }
                 else MessageBoxEx.Show(this, Properties.Resources.mesNoErrors,
                     Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -394,10 +401,12 @@ namespace DropPrintCS
         }
         /// <summary>
         /// Uses the values currently typed, not the saved ones; clearing Client first forces
-        /// InitClient to build a fresh client from them.
+        /// InitClient to build a fresh client from them. The program's client is put back
+        /// afterwards: only OK makes the typed values its own.
         /// </summary>
         private void bTestConnection_Click(object sender, EventArgs e)
         {
+            var savedClient = DropZoneCS.Client;
             DropZoneCS.Client = null;
             DropZoneCS.InitClient(this.txtServiceUrl.Text, this.txtUserName.Text, this.txtPassword.Text);
             try
@@ -415,6 +424,10 @@ namespace DropPrintCS
             {
                 MessageBoxEx.Show(this, Properties.Resources.ConnectionFalied + "! \r\n" + ex.Message,
                     Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+            }
+            finally
+            {
+                DropZoneCS.Client = savedClient;
             }
         }
 

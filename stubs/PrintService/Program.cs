@@ -86,20 +86,35 @@ namespace PrintService
             }
         }
 
-        /// <summary>HttpListener serves https on port P with ~/.config/.mono/httplistener/P.cer and P.pvk.</summary>
+        /// <summary>
+        /// HttpListener serves https on port P with ~/.config/.mono/httplistener/P.cer and P.pvk. Every
+        /// port gets the same self-signed certificate for localhost, made once and then added to this
+        /// user's trusted roots, as a service's administrator has its clients trust its certificate:
+        /// the program checks the certificate of the service.
+        /// </summary>
         private static void MakeCertificate(int port)
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
-            string cer = Path.Combine(folder, port + ".cer");
-            string pvk = Path.Combine(folder, port + ".pvk");
-            if (File.Exists(cer) && File.Exists(pvk))
-                return;
-            Directory.CreateDirectory(folder);
-            var makecert = Process.Start(new ProcessStartInfo("makecert",
-                "-r -eku 1.3.6.1.5.5.7.3.1 -n \"CN=localhost\" -sv \"" + pvk + "\" \"" + cer + "\"")
-            { UseShellExecute = false, RedirectStandardOutput = true });
-            makecert.StandardOutput.ReadToEnd();
-            makecert.WaitForExit();
+            string cer = Path.Combine(folder, "localhost.cer");
+            string pvk = Path.Combine(folder, "localhost.pvk");
+            if (!File.Exists(cer) || !File.Exists(pvk))
+            {
+                Directory.CreateDirectory(folder);
+                Run("makecert", "-r -eku 1.3.6.1.5.5.7.3.1 -n \"CN=localhost\" -sv \"" + pvk + "\" \"" + cer + "\"");
+                string pem = Path.Combine(folder, "localhost.pem");
+                File.WriteAllText(pem, "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(File.ReadAllBytes(cer), Base64FormattingOptions.InsertLineBreaks)
+                    + "\n-----END CERTIFICATE-----\n");
+                Run("cert-sync", "--user \"" + pem + "\"");
+            }
+            File.Copy(cer, Path.Combine(folder, port + ".cer"), true);
+            File.Copy(pvk, Path.Combine(folder, port + ".pvk"), true);
+        }
+
+        private static void Run(string program, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+            process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
         }
 
         private static void Handle(HttpListenerContext context, bool https)

@@ -196,8 +196,6 @@ namespace DropPrintCS.Tests
             Assert.True(line != null && line.StartsWith("print service listening"), line ?? _process.StandardError.ReadToEnd());
             new Thread(() => _process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
             new Thread(() => _process.StandardError.ReadToEnd()) { IsBackground = true }.Start();
-
-            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
         }
 
         public string Printed(string printer, string label)

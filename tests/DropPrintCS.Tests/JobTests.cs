@@ -51,30 +51,21 @@ namespace DropPrintCS.Tests
             Assert.Equal("first", dispatcher.jobs[file].Profile);
         }
 
-        [Theory]
-        [InlineData(0, 2)]
-        [InlineData(1, 1)]
-        public void LogTypeSelectsTheRecordsWritten(int logType, int lines)
+        [Fact]
+        public void AJobThatCannotBeUploadedUsesUpItsAttemptAndIsLogged()
         {
             string log = Path.Combine(_dir, "log.txt");
-            string kept = Path.Combine(_dir, "kept.pdf");
-            string deleted = Path.Combine(_dir, "deleted.pdf");
-            File.WriteAllText(kept, "%PDF-1.4");
-            File.WriteAllText(deleted, "%PDF-1.4");
-            var dispatcher = new JobsDispatcher { IsUsingLog = true, LogPath = log, LogType = logType };
-            dispatcher.CreateJobs(0, kept, "default", deleteInFile: false);
-            dispatcher.CreateJobs(0, deleted, "default", deleteInFile: true);
-            File.Delete(kept);
-            File.Delete(deleted);
+            string file = Path.Combine(_dir, "no-client.pdf");
+            File.WriteAllText(file, "%PDF-1.4");
+            var dispatcher = new JobsDispatcher { IsUsingLog = true, LogPath = log, LogType = 0 };
+            dispatcher.CreateJobs(0, file, "default", deleteInFile: false);
 
             dispatcher.Start();
-            for (int i = 0; i < 50 && dispatcher.jobs.Count > 0; i++)
-                Thread.Sleep(100);
+            Thread.Sleep(3000);
             dispatcher.Stop();
 
-            string[] written = File.ReadAllLines(log);
-            Assert.Equal(lines, written.Length);
-            Assert.Contains(written, l => l.Contains(";ERROR;") && l.Contains(Properties.Resources.FileNotExist));
+            Assert.Single(File.Exists(log) ? File.ReadAllLines(log) : new string[0],
+                l => l.Contains(";ERROR;") && l.Contains(Properties.Resources.strConnectionFailed));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using Xunit;
 
 namespace DropPrintCS.Tests
@@ -34,7 +33,6 @@ namespace DropPrintCS.Tests
             File.WriteAllBytes(pdf, Helpers.Pdf(1));
             string log = Path.Combine(folder, "Log.txt");
             Helpers.ResetRegistry(("SendByEmail", "True"));
-            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
 
             DropZoneCS.InitClient((string)AppDomain.CurrentDomain.GetData("url"), "admin", "pdfprint");
             var dispatcher = new JobsDispatcher { Client = DropZoneCS.Client, IsUsingLog = true, LogPath = log, LogType = 0, ProcessingTimeout = 60 };

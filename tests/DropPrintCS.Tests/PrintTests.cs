@@ -43,10 +43,10 @@ namespace DropPrintCS.Tests
             return labels.All(l => File.Exists(_service.Printed(printer, l)));
         }
 
-        private JobsDispatcher StartDispatcher(CultureInfo culture = null)
+        private JobsDispatcher StartDispatcher(CultureInfo culture = null, int logType = 0)
         {
             DropZoneCS.InitClient(_service.Url, "admin", "pdfprint");
-            var dispatcher = new JobsDispatcher { Client = DropZoneCS.Client, IsUsingLog = true, LogPath = Log, LogType = 0, ProcessingTimeout = 60 };
+            var dispatcher = new JobsDispatcher { Client = DropZoneCS.Client, IsUsingLog = true, LogPath = Log, LogType = logType, ProcessingTimeout = 60 };
             var thread = new Thread(dispatcher.Start);
             if (culture != null)
             {
@@ -189,16 +189,50 @@ namespace DropPrintCS.Tests
             }
         }
 
-        [Fact]
-        public void AnUnknownProfileIsLoggedAsAnError()
+        [Theory]
+        [InlineData(false, 0)]
+        [InlineData(true, 1)]
+        public void AnUnknownProfileIsLoggedAsAnErrorAsLogTypeSelectsAndTheFileKept(bool deleteInFile, int logType)
         {
             string file = NewPdf("unknown.pdf");
-            var dispatcher = StartDispatcher();
-            dispatcher.CreateJobs(0, file, "nosuch", deleteInFile: false);
+            var dispatcher = StartDispatcher(logType: logType);
+            dispatcher.CreateJobs(0, file, "nosuch", deleteInFile: deleteInFile);
             bool logged = Helpers.PumpUntil(() => LogLines.Any(l => l.Contains(";ERROR;")), 40);
             dispatcher.Stop();
             Assert.True(logged);
+            Assert.True(File.Exists(file));
             Assert.Contains(LogLines, l => l.Contains(";ERROR;") && l.Contains(Properties.Resources.ErrorPrinting) && l.Contains("nosuch"));
+            Assert.Equal(logType == 0, LogLines.Any(l => l.Contains(";EVENT;" + Properties.Resources.eventUploaded + ";")));
+        }
+
+        [Fact]
+        public void SettingsThatFixAFailedServiceUrlLetTheNextDropPrint()
+        {
+            ResetRegistry();
+            string file = NewPdf("fixed-url.pdf");
+            var zone = Helpers.OpenZone();
+            try
+            {
+                foreach (string url in new[] { "not a url", _service.Url })
+                {
+                    Helpers.WithDialogs(() => Helpers.Call(zone, "configurationToolStripMenuItem_Click", null, EventArgs.Empty), form =>
+                    {
+                        var box = Helpers.Field<TextBox>(form, "txtServiceUrl");
+                        if (box.Text != url)
+                        {
+                            box.Text = url;
+                            // Posted, so that the timer that answers can close the message box OK opens.
+                            form.BeginInvoke(new Action(() => Helpers.Call(form, "button_OK_Click", null, EventArgs.Empty)));
+                        }
+                    });
+                }
+                Helpers.Drop(zone, file);
+                Assert.True(Helpers.PumpUntil(() => Printed("Office Laser", "fixed-url.pdf"), 40));
+            }
+            finally
+            {
+                zone.Close();
+            }
         }
 
         [Fact]
@@ -218,6 +252,8 @@ namespace DropPrintCS.Tests
         public void TestConnectionShowsTheServerOrTheFailure()
         {
             Helpers.ResetRegistry();
+            DropZoneCS.InitClient(_service.Url, "admin", "pdfprint");
+            var programsClient = DropZoneCS.Client;
             var settings = new Settings();
             settings.Show();
             Helpers.Field<TextBox>(settings, "txtServiceUrl").Text = _service.Url;
@@ -228,6 +264,7 @@ namespace DropPrintCS.Tests
             var wrong = Helpers.WithDialogs(() => Helpers.Call(settings, "bTestConnection_Click", null, EventArgs.Empty));
             settings.Close();
 
+            Assert.Same(programsClient, DropZoneCS.Client);
             Assert.Contains("Version: v1.0.0", Assert.Single(right));
             Assert.Matches(@"Hash: -?\d+", right[0]);
             Assert.StartsWith(Properties.Resources.ConnectionFalied + "!", Assert.Single(wrong));
