@@ -94,30 +94,30 @@ namespace DropPrintCS
         /// </summary>
         private void Settings_Load(object sender, EventArgs e)
         {
-            DropPrintCS.WindowsPosition.LoadPosition(Properties.Resources.RegistryKey +
+            WindowsPosition.LoadPosition(Properties.Resources.RegistryKey +
                 Properties.Resources.AppName, "SettingsPosition", this);
 
-            using (RegistryKey rebootKey = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey +
+            using (RegistryKey appKey = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey +
                 Properties.Resources.AppName))
             {
-                string maxThrreads = rebootKey.GetValue("MaxThreads", "1").ToString();
-                comboBox_MaxThreads.Text = string.IsNullOrWhiteSpace(maxThrreads) ? "1" : maxThrreads;
+                string maxThreads = appKey.GetValue("MaxThreads", "1").ToString();
+                comboBox_MaxThreads.Text = string.IsNullOrWhiteSpace(maxThreads) ? "1" : maxThreads;
                 // Autostart
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                string existingPath = (rk.GetValue(Properties.Resources.AppName, "")).ToString();
+                string existingPath = rk.GetValue(Properties.Resources.AppName, "").ToString();
                 rk.Close();
                 // The checkbox is ticked only when the Run entry points at a file that still
                 // exists, so an entry left behind by a moved or deleted executable shows as off.
                 this.chkAutoStartApp.Checked = File.Exists(existingPath);
 
-                this.chkAskProfile.Checked = rebootKey.GetValue("AskForProfile", "false").ToString().ToLower() == "true";
-                this.chkShowDropZone.Checked = rebootKey.GetValue("ShowDropZone", "true").ToString().ToLower() == "true";
+                this.chkAskProfile.Checked = appKey.GetValue("AskForProfile", "false").ToString().ToLower() == "true";
+                this.chkShowDropZone.Checked = appKey.GetValue("ShowDropZone", "true").ToString().ToLower() == "true";
                 // The stored index is applied directly; cmbLang holds three items, so a stored
                 // value outside 0 to 2 makes SelectedIndex throw, and unlike LogType this read has
                 // no fallback.
-                this.cmbLang.SelectedIndex = Convert.ToInt32(rebootKey.GetValue("Language", "0").ToString());
+                this.cmbLang.SelectedIndex = Convert.ToInt32(appKey.GetValue("Language", "0").ToString());
 
-                string defaultProfile = rebootKey.GetValue("DefaultProfile", "default").ToString();
+                string defaultProfile = appKey.GetValue("DefaultProfile", "default").ToString();
                 defaultProfile = (string.IsNullOrWhiteSpace(defaultProfile) ? "default" : defaultProfile);
 
                 // cmbProfiles is filled only from the constructor's list, so when no profiles were
@@ -132,11 +132,11 @@ namespace DropPrintCS
                     if (this.cmbProfiles.Items.Contains("default"))
                     {
                         this.cmbProfiles.Text = "default";
-                        rebootKey.SetValue("DefaultProfile", "default");
+                        appKey.SetValue("DefaultProfile", "default");
                     }                    
                 }
 
-                string folderProfile = rebootKey.GetValue("FolderProfile", "default").ToString();
+                string folderProfile = appKey.GetValue("FolderProfile", "default").ToString();
                 folderProfile = (string.IsNullOrWhiteSpace(folderProfile) ? "default" : folderProfile);
 
                 // Unlike the default profile, an unknown folder profile is left unselected and is
@@ -146,35 +146,35 @@ namespace DropPrintCS
                     this.cmbFolderProfile.Text = folderProfile;   
                 }
 
-                this.chkDisableLog.Checked = rebootKey.GetValue("DisableLog", "false").ToString().ToLower() == "true";
+                this.chkDisableLog.Checked = appKey.GetValue("DisableLog", "false").ToString().ToLower() == "true";
                 chkDisableLog_CheckedChanged(null, EventArgs.Empty);
                 // cmbType has two items, so the stored "1" default picks the second; a non-numeric
                 // or out-of-range value falls back to the first.
-                try { this.cmbType.SelectedIndex = Convert.ToInt32(rebootKey.GetValue("LogType", "1").ToString()); }
+                try { this.cmbType.SelectedIndex = Convert.ToInt32(appKey.GetValue("LogType", "1").ToString()); }
                 catch { this.cmbType.SelectedIndex = 0; }
 
-                this.txtLogFolder.Text = rebootKey.GetValue("LogFolder", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                this.txtLogFolder.Text = appKey.GetValue("LogFolder", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     Properties.Resources.BasicComponent,
                     Properties.Resources.AppName)).ToString();
-                this.txtLogName.Text = rebootKey.GetValue("LogName", "Log").ToString();
+                this.txtLogName.Text = appKey.GetValue("LogName", "Log").ToString();
 
-                this.chkSendByEmail.Checked = rebootKey.GetValue("SendByEmail", "false").ToString().ToLower() == "true";
+                this.chkSendByEmail.Checked = appKey.GetValue("SendByEmail", "false").ToString().ToLower() == "true";
                 // Setting Checked raises CheckedChanged only when the value changes, so the email
                 // button state is refreshed explicitly for the case where it stays unchecked.
                 chkSendByEmailCheckedChanged();
 
-                this.chkMonitorFolder.Checked = rebootKey.GetValue("IsMonitoredFolder", "false").ToString().ToLower() == "true";
-                this.txtMonitoredFolder.Text = rebootKey.GetValue("MonitoredFolder", "").ToString();
-                this.chkParseSubfolders.Checked = rebootKey.GetValue("ParseSubfolders", "false").ToString().ToLower() == "true";
+                this.chkMonitorFolder.Checked = appKey.GetValue("IsMonitoredFolder", "false").ToString().ToLower() == "true";
+                this.txtMonitoredFolder.Text = appKey.GetValue("MonitoredFolder", "").ToString();
+                this.chkParseSubfolders.Checked = appKey.GetValue("ParseSubfolders", "false").ToString().ToLower() == "true";
                 // NumericUpDown throws when Value is outside 0 to 999; the timeout below is
                 // limited to 1 to 1000, so a stored 0 is also rejected there.
-                this.updDelaySeconds.Value = Convert.ToInt32(rebootKey.GetValue("DelaySeconds", "0").ToString());
+                this.updDelaySeconds.Value = Convert.ToInt32(appKey.GetValue("DelaySeconds", "0").ToString());
 
-                this.updProcessingTimeout.Value = Convert.ToInt32(rebootKey.GetValue("ProcessingTimeout", "120").ToString());
+                this.updProcessingTimeout.Value = Convert.ToInt32(appKey.GetValue("ProcessingTimeout", "120").ToString());
 
-                this.txtServiceUrl.Text = rebootKey.GetValue("ServiceUrl", "https://localhost:8007/PDFPrintServiceCSSOAP").ToString();
-                this.txtUserName.Text = rebootKey.GetValue("UserName", "admin").ToString();
-                string pwd = (rebootKey.GetValue("Password", "") as string);
+                this.txtServiceUrl.Text = appKey.GetValue("ServiceUrl", "https://localhost:8007/PDFPrintServiceCSSOAP").ToString();
+                this.txtUserName.Text = appKey.GetValue("UserName", "admin").ToString();
+                string pwd = appKey.GetValue("Password", "") as string;
                 // An empty stored password means none was ever saved, so the built-in default is
                 // shown; a stored one must have been written by Encrypt with the same phrase used
                 // in button_OK_Click.
@@ -203,7 +203,7 @@ namespace DropPrintCS
         }
         private void Settings_FormClosing(object sender, FormClosingEventArgs e)
         {
-            DropPrintCS.WindowsPosition.SavePosition(Properties.Resources.RegistryKey +
+            WindowsPosition.SavePosition(Properties.Resources.RegistryKey +
                 Properties.Resources.AppName, "SettingsPosition", this);
         }
 
@@ -216,35 +216,35 @@ namespace DropPrintCS
             if (this.FindErrors())
                 return;
 
-            using (RegistryKey rebootKey = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey +
+            using (RegistryKey appKey = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey +
                 Properties.Resources.AppName))
             {
-                rebootKey.SetValue("AskForProfile", this.chkAskProfile.Checked);
-                rebootKey.SetValue("IsMonitoredFolder", this.chkMonitorFolder.Checked);
-                rebootKey.SetValue("ShowDropZone", this.chkShowDropZone.Checked);
+                appKey.SetValue("AskForProfile", this.chkAskProfile.Checked);
+                appKey.SetValue("IsMonitoredFolder", this.chkMonitorFolder.Checked);
+                appKey.SetValue("ShowDropZone", this.chkShowDropZone.Checked);
                 // Booleans and decimals are stored through SetValue as strings such as "True" or
                 // "120"; Settings_Load compares lower-cased text and parses with Convert, so it
                 // reads both forms back.
-                rebootKey.SetValue("Language", this.cmbLang.SelectedIndex);
-                rebootKey.SetValue("DefaultProfile", this.cmbProfiles.Text);
-                rebootKey.SetValue("FolderProfile", this.cmbFolderProfile.Text);
-                rebootKey.SetValue("DisableLog", this.chkDisableLog.Checked);
-                rebootKey.SetValue("LogType", this.cmbType.SelectedIndex);
-                rebootKey.SetValue("LogFolder", this.txtLogFolder.Text);
+                appKey.SetValue("Language", this.cmbLang.SelectedIndex);
+                appKey.SetValue("DefaultProfile", this.cmbProfiles.Text);
+                appKey.SetValue("FolderProfile", this.cmbFolderProfile.Text);
+                appKey.SetValue("DisableLog", this.chkDisableLog.Checked);
+                appKey.SetValue("LogType", this.cmbType.SelectedIndex);
+                appKey.SetValue("LogFolder", this.txtLogFolder.Text);
                 // A blank log name is stored as "Log", matching the default used on load, so the
                 // log path is never just ".txt".
-                rebootKey.SetValue("LogName", string.IsNullOrWhiteSpace(this.txtLogName.Text) ? "Log" : this.txtLogName.Text);
-                rebootKey.SetValue("MonitoredFolder", this.txtMonitoredFolder.Text);
-                rebootKey.SetValue("ParseSubfolders", this.chkParseSubfolders.Checked);
-                rebootKey.SetValue("DelaySeconds", this.updDelaySeconds.Value);
-                rebootKey.SetValue("MaxThreads", this.comboBox_MaxThreads.Text);
-                rebootKey.SetValue("ProcessingTimeout", this.updProcessingTimeout.Value);
-                rebootKey.SetValue("ServiceUrl", this.txtServiceUrl.Text);
-                rebootKey.SetValue("UserName", this.txtUserName.Text);
+                appKey.SetValue("LogName", string.IsNullOrWhiteSpace(this.txtLogName.Text) ? "Log" : this.txtLogName.Text);
+                appKey.SetValue("MonitoredFolder", this.txtMonitoredFolder.Text);
+                appKey.SetValue("ParseSubfolders", this.chkParseSubfolders.Checked);
+                appKey.SetValue("DelaySeconds", this.updDelaySeconds.Value);
+                appKey.SetValue("MaxThreads", this.comboBox_MaxThreads.Text);
+                appKey.SetValue("ProcessingTimeout", this.updProcessingTimeout.Value);
+                appKey.SetValue("ServiceUrl", this.txtServiceUrl.Text);
+                appKey.SetValue("UserName", this.txtUserName.Text);
                 // Always stored encrypted, so the load path can tell a saved password from an
                 // absent one only by emptiness.
-                rebootKey.SetValue("Password", StringCipher.Encrypt(this.txtPassword.Text, "secretphrase"));
-                rebootKey.SetValue("SendByEmail", this.chkSendByEmail.Checked);
+                appKey.SetValue("Password", StringCipher.Encrypt(this.txtPassword.Text, "secretphrase"));
+                appKey.SetValue("SendByEmail", this.chkSendByEmail.Checked);
             }
 
             // Autostart
@@ -285,19 +285,19 @@ namespace DropPrintCS
         }
         private void btnOpenLog_Click(object sender, EventArgs e)
         {
-            string logFolder = this.txtLogFolder.Text;
-            if (!string.IsNullOrEmpty(logFolder))
+            string logPath = this.txtLogFolder.Text;
+            if (!string.IsNullOrEmpty(logPath))
             {
-                logFolder = Path.Combine(logFolder, this.txtLogName.Text + ".txt");
+                logPath = Path.Combine(logPath, this.txtLogName.Text + ".txt");
 
-                if (File.Exists(logFolder))
+                if (File.Exists(logPath))
                 {
                     try
                     {
                         // Opens the log with its associated program; when the file does not exist
                         // the message shown is the "no errors" one, since a missing log means
                         // nothing was written.
-                        System.Diagnostics.Process.Start(logFolder);
+                        Process.Start(logPath);
                     }
                     catch (Exception ex)
                     {
@@ -422,7 +422,7 @@ namespace DropPrintCS
             }
             catch (Exception ex)
             {
-                MessageBoxEx.Show(this, Properties.Resources.ConnectionFalied + "! \r\n" + ex.Message,
+                MessageBoxEx.Show(this, Properties.Resources.ConnectionFailed + "! \r\n" + ex.Message,
                     Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }
             finally
@@ -454,7 +454,7 @@ namespace DropPrintCS
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 

@@ -101,9 +101,9 @@ namespace DropPrintCS.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connection failed.
         /// </summary>
-        internal static string ConnectionFalied {
+        internal static string ConnectionFailed {
             get {
-                return ResourceManager.GetString("ConnectionFalied", resourceCulture);
+                return ResourceManager.GetString("ConnectionFailed", resourceCulture);
             }
         }
         

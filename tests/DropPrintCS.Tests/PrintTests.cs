@@ -267,7 +267,7 @@ namespace DropPrintCS.Tests
             Assert.Same(programsClient, DropZoneCS.Client);
             Assert.Contains("Version: v1.0.0", Assert.Single(right));
             Assert.Matches(@"Hash: -?\d+", right[0]);
-            Assert.StartsWith(Properties.Resources.ConnectionFalied + "!", Assert.Single(wrong));
+            Assert.StartsWith(Properties.Resources.ConnectionFailed + "!", Assert.Single(wrong));
         }
 
         [Fact]
