@@ -287,26 +287,26 @@ namespace DropPrintCS
         {
             IsMonitoring = true;
 
-            Thread[] tids = new Thread[1];
+            Thread[] threads = new Thread[1];
             for (int i = 0; i < 1; i++)
             {
-                tids[i] = new Thread(ProcessEventFunction);
-                tids[i].Start();
+                threads[i] = new Thread(ProcessEventFunction);
+                threads[i].Start();
             }
 
             while (true)
             {
-                bool aliveThreadFlag = true;
+                bool allThreadsEnded = true;
                 for (var i = 0; i < 1; i++)
                 {
-                    if (tids[i].IsAlive)
+                    if (threads[i].IsAlive)
                     {
-                        aliveThreadFlag = false;
+                        allThreadsEnded = false;
                         break;
                     }
                 }
 
-                if (aliveThreadFlag == true)
+                if (allThreadsEnded)
                 {
                     IsMonitoring = false;
                     break;
@@ -380,30 +380,27 @@ namespace DropPrintCS
 
         public static string GetEMailArguments(bool config, IntPtr hwndHandle, List<string> filePaths, string profilesFolder)
         {
-            string st = " /config";
-            string st1 = " /LANG=" + Program.GetEMailLanguage();
-            string st2 = "";
-            string stProfiles = " /SHOWPROFILES=0";
-            if (hwndHandle != IntPtr.Zero) st2 = " /PARENTHWND=" + hwndHandle.ToString(); // parent control
-            string st3 = " /HIDEABOUT"; //hide about box.
-            string st4 = " /XMLPROFILE=\"" + Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Properties.Resources.BasicComponent), Properties.Resources.AppName, "Email", "MailSettings.xml") + "\"";
-            string st5 = " /APPNAME=\"" + Properties.Resources.AppName + "\"";
-            string st6 = " /ICOPATH=\"" + Assembly.GetEntryAssembly().Location + "\"";
+            string configArg = " /config";
+            string langArg = " /LANG=" + Program.GetEMailLanguage();
+            string parentArg = "";
+            string showProfilesArg = " /SHOWPROFILES=0";
+            if (hwndHandle != IntPtr.Zero) parentArg = " /PARENTHWND=" + hwndHandle.ToString(); // parent control
+            string hideAboutArg = " /HIDEABOUT"; //hide about box.
+            string xmlProfileArg = " /XMLPROFILE=\"" + Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Properties.Resources.BasicComponent), Properties.Resources.AppName, "Email", "MailSettings.xml") + "\"";
+            string appNameArg = " /APPNAME=\"" + Properties.Resources.AppName + "\"";
+            string iconPathArg = " /ICOPATH=\"" + Assembly.GetEntryAssembly().Location + "\"";
 
             var cryptor = new Crypting();
             string unlockCode = "";
             unlockCode = cryptor.Crypt("|" + unlockCode + "|" + (DateTime.Now.Millisecond).ToString());
-            string st7 = " /UNLOCKCODE=" + unlockCode; //unlock code
-            string st8 = "";
+            string unlockCodeArg = " /UNLOCKCODE=" + unlockCode; //unlock code
 
             if (config)
             {
                 //config
-                string result = st + st2 + st1 + st3 + st5 + stProfiles + st6 + st4;
-                if (!string.IsNullOrEmpty(st8))
-                    result += st8;
-                if (!string.IsNullOrEmpty(st7))
-                    result += st7;
+                string result = configArg + parentArg + langArg + hideAboutArg + appNameArg + showProfilesArg + iconPathArg + xmlProfileArg;
+                if (!string.IsNullOrEmpty(unlockCodeArg))
+                    result += unlockCodeArg;
 
                 return result;
             }
@@ -413,22 +410,20 @@ namespace DropPrintCS
                     return "";
 
                 //email with filelist argument
-                string st9 = " /FOLDER=\"" + Path.GetDirectoryName(filePaths[0]).TrimEnd('\\') + "\""; // output folder;
-                string st10 = " /FILES=\"";
+                string folderArg = " /FOLDER=\"" + Path.GetDirectoryName(filePaths[0]).TrimEnd('\\') + "\""; // output folder;
+                string filesArg = " /FILES=\"";
                 foreach (string file in filePaths)
                 {
                     if (file.Trim().Length > 0)
                     {
-                        st10 += Path.GetFileName(file) + "|";
+                        filesArg += Path.GetFileName(file) + "|";
                     }
                 }
-                st10 = st10.TrimEnd('|');
-                st10 += "\"";
-                string result = st2 + st1 + st5 + stProfiles + st6 + st4 + st9 + st10;
-                if (!string.IsNullOrEmpty(st8))
-                    result += st8;
-                if (!string.IsNullOrEmpty(st7))
-                    result += st7;
+                filesArg = filesArg.TrimEnd('|');
+                filesArg += "\"";
+                string result = parentArg + langArg + appNameArg + showProfilesArg + iconPathArg + xmlProfileArg + folderArg + filesArg;
+                if (!string.IsNullOrEmpty(unlockCodeArg))
+                    result += unlockCodeArg;
                 return result;
             }
         }
@@ -568,13 +563,13 @@ namespace DropPrintCS
             {
                 if ((e.Data != null) && (e.Data.GetDataPresent(DataFormats.FileDrop)))
                 {
-                    var p = e.Data.GetData(DataFormats.FileDrop) as string[];
+                    var paths = e.Data.GetData(DataFormats.FileDrop) as string[];
                     string ext;
                     bool acceptDrag = false;
 
-                    if (p != null && p.Length != 0)
+                    if (paths != null && paths.Length != 0)
                     {
-                        foreach (string path in p)
+                        foreach (string path in paths)
                         {
                             ext = Path.GetExtension(path).ToLower().TrimStart('.');
 
@@ -679,8 +674,6 @@ namespace DropPrintCS
                     }
                     bool showDropzone = rk.GetValue("ShowDropZone", "true").ToString().ToLower() == "true";
                     Visible = showDropzone;
-                    rk.Close();
-                    rk.Dispose();
                 }
 
 
@@ -689,7 +682,7 @@ namespace DropPrintCS
                     if (IsMonitoring)
                     {
                         shouldStopMonitoring = true;
-                        System.Threading.Thread.Sleep(1000);
+                        Thread.Sleep(1000);
                     }
                     shouldStopMonitoring = false;
                     MonitoringFolderThread = new Thread(MonitoringFolder);
@@ -780,23 +773,23 @@ namespace DropPrintCS
 
         private void askForProfileToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bval = !askForProfileToolStripMenuItem.Checked;
-            askForProfileToolStripMenuItem.Checked = bval;
+            bool isChecked = !askForProfileToolStripMenuItem.Checked;
+            askForProfileToolStripMenuItem.Checked = isChecked;
             using (var rk = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey + Properties.Resources.AppName))
             {
-                rk.SetValue("AskForProfile", bval);
+                rk.SetValue("AskForProfile", isChecked);
             }
         }
 
         private void monitorTheFolderToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bval = !monitorTheFolderToolStripMenuItem.Checked;
-            monitorTheFolderToolStripMenuItem.Checked = bval;
+            bool isChecked = !monitorTheFolderToolStripMenuItem.Checked;
+            monitorTheFolderToolStripMenuItem.Checked = isChecked;
             using (var rk = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey + Properties.Resources.AppName))
             {
-                rk.SetValue("IsMonitoredFolder", bval);
+                rk.SetValue("IsMonitoredFolder", isChecked);
             }
-            if (bval)
+            if (isChecked)
             {
                 if (shouldStopMonitoring)
                     MonitoringFolderThread?.Join();
@@ -813,14 +806,14 @@ namespace DropPrintCS
 
         private void showDropZoneToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bval = !showDropZoneToolStripMenuItem.Checked;
-            showDropZoneToolStripMenuItem.Checked = bval;
+            bool isChecked = !showDropZoneToolStripMenuItem.Checked;
+            showDropZoneToolStripMenuItem.Checked = isChecked;
             using (var rk = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey + Properties.Resources.AppName))
             {
-                rk.SetValue("ShowDropZone", bval);
+                rk.SetValue("ShowDropZone", isChecked);
             }
-            Visible = bval;
-            if (!bval)
+            Visible = isChecked;
+            if (!isChecked)
             {
                 WindowsPosition.SavePosition(Properties.Resources.RegistryKey + Properties.Resources.AppName, "", this);
             }
@@ -829,9 +822,9 @@ namespace DropPrintCS
 
         private void autoStartToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bval = !autoStartToolStripMenuItem.Checked;
-            autoStartToolStripMenuItem.Checked = bval;
-            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            bool isChecked = !autoStartToolStripMenuItem.Checked;
+            autoStartToolStripMenuItem.Checked = isChecked;
+            RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             if (autoStartToolStripMenuItem.Checked)
                 key?.SetValue(Properties.Resources.AppName, Assembly.GetEntryAssembly().Location);
             else
@@ -856,28 +849,28 @@ namespace DropPrintCS
 
         private void viewLogToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string defLog = string.Empty;
-            string defLogName = string.Empty;
+            string logFolder = string.Empty;
+            string logName = string.Empty;
             using (var rk = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey + Properties.Resources.AppName))
             {
                 if (rk != null)
                 {
-                    defLog = rk.GetValue("LogFolder", 
+                    logFolder = rk.GetValue("LogFolder", 
                         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), 
                             Properties.Resources.BasicComponent, Properties.Resources.AppName)).ToString();
-                    defLogName = rk.GetValue("LogName", "Log").ToString();
+                    logName = rk.GetValue("LogName", "Log").ToString();
                 }
             }
 
-            string logpath = defLog;
-            if (!string.IsNullOrEmpty(logpath))
+            string logPath = logFolder;
+            if (!string.IsNullOrEmpty(logPath))
             {
-                logpath = Path.Combine(logpath, defLogName + ".txt");
-                if (File.Exists(logpath))
+                logPath = Path.Combine(logPath, logName + ".txt");
+                if (File.Exists(logPath))
                 {
                     try
                     {
-                        System.Diagnostics.Process.Start(logpath);
+                        System.Diagnostics.Process.Start(logPath);
                     }
                     catch (Exception ex)
                     {
@@ -893,25 +886,25 @@ namespace DropPrintCS
 
         private void clearLogToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string defLog = string.Empty;
-            string defLogName = string.Empty;
+            string logFolder = string.Empty;
+            string logName = string.Empty;
             using (var rk = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey + Properties.Resources.AppName))
             {
                 if (rk != null)
                 {
-                    defLog = rk.GetValue("LogFolder", 
+                    logFolder = rk.GetValue("LogFolder", 
                         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), 
                             Properties.Resources.BasicComponent, Properties.Resources.AppName)).ToString();
-                    defLogName = rk.GetValue("LogName", "Log").ToString();
+                    logName = rk.GetValue("LogName", "Log").ToString();
                 }
             }
 
-            string logpath = Path.Combine(defLog, defLogName + ".txt");
-            if (File.Exists(logpath))
+            string logPath = Path.Combine(logFolder, logName + ".txt");
+            if (File.Exists(logPath))
             {
                 try
                 {
-                    File.WriteAllText(logpath, string.Empty);
+                    File.WriteAllText(logPath, string.Empty);
                 }
                 catch { }
             }
@@ -986,9 +979,8 @@ namespace DropPrintCS
 
         private void DropZone_LocationChanged(object sender, EventArgs e)
         {
-            Size primaryScreen = new Size();
-            primaryScreen.Height = Screen.PrimaryScreen.WorkingArea.Height;
-            Size workingArea = primaryScreen;
+            Size workingArea = new Size();
+            workingArea.Height = Screen.PrimaryScreen.WorkingArea.Height;
 
             foreach (Screen sc in Screen.AllScreens)
             {
@@ -1036,7 +1028,7 @@ namespace DropPrintCS
             SearchSelectedPrinter();
         }
 
-        private void toolTip1_Popup(object sender, PopupEventArgs e)
+        private void toolTipDropZone_Popup(object sender, PopupEventArgs e)
         {
         }
 
@@ -1137,12 +1129,12 @@ namespace DropPrintCS
                     {
                         try
                         {
-                            var hh = Client.Endpoint.Binding as System.ServiceModel.BasicHttpBinding;
-                            if (hh != null)
+                            var binding = Client.Endpoint.Binding as BasicHttpBinding;
+                            if (binding != null)
                             {
-                                hh.UseDefaultWebProxy = false;
-                                hh.ProxyAddress = new Uri(proxyAddress);
-                                hh.BypassProxyOnLocal = bypassLocal;
+                                binding.UseDefaultWebProxy = false;
+                                binding.ProxyAddress = new Uri(proxyAddress);
+                                binding.BypassProxyOnLocal = bypassLocal;
                             }
                         }
                         catch { }
@@ -1162,7 +1154,7 @@ namespace DropPrintCS
             catch
             {
                 Client = null;
-                MessageBoxEx.Show("Initclient:" + Properties.Resources.ConnectionFalied, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                MessageBoxEx.Show("Initclient:" + Properties.Resources.ConnectionFailed, Properties.Resources.AppName, MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
             }
         }
 
@@ -1174,21 +1166,21 @@ namespace DropPrintCS
                 defaultWebProxy = WebRequest.DefaultWebProxy;
             }
           
-            bool defAuthVal = false;
+            bool useDefaultAuth = false;
             string userName = "";
-            string passW = "";
+            string password = "";
             address = "";
             enabled = false;
             bypass = false;
 
-            GetProxySettings(out enabled, out address, out defAuthVal, out userName, out passW, out bypass);
+            GetProxySettings(out enabled, out address, out useDefaultAuth, out userName, out password, out bypass);
 
             if (enabled)
             {
-                WebProxy proxyHttp = new WebProxy(address) { BypassProxyOnLocal = bypass, UseDefaultCredentials = defAuthVal};
-                if (!defAuthVal)
+                WebProxy proxyHttp = new WebProxy(address) { BypassProxyOnLocal = bypass, UseDefaultCredentials = useDefaultAuth};
+                if (!useDefaultAuth)
                 {
-                    proxyHttp.Credentials = new NetworkCredential(userName, passW);
+                    proxyHttp.Credentials = new NetworkCredential(userName, password);
                 }
                 WebRequest.DefaultWebProxy = proxyHttp;
             }
@@ -1231,13 +1223,13 @@ namespace DropPrintCS
 
         private void sendByEmailToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool bVal = !sendByEmailToolStripMenuItem.Checked;
-            sendByEmailToolStripMenuItem.Checked = bVal;
+            bool isChecked = !sendByEmailToolStripMenuItem.Checked;
+            sendByEmailToolStripMenuItem.Checked = isChecked;
             using (var rk = Registry.CurrentUser.CreateSubKey(Properties.Resources.RegistryKey + Properties.Resources.AppName))
             {
-                rk.SetValue("SendByEmail", bVal);
+                rk.SetValue("SendByEmail", isChecked);
             }
-            JobsDispatcher.SendByEmail = bVal;
+            JobsDispatcher.SendByEmail = isChecked;
         }
 
         protected override void Dispose(bool disposing)
@@ -1424,7 +1416,7 @@ namespace DropPrintCS
             // toolTipDropZone
             // 
             this.toolTipDropZone.ShowAlways = true;
-            this.toolTipDropZone.Popup += new PopupEventHandler(this.toolTip1_Popup);
+            this.toolTipDropZone.Popup += new PopupEventHandler(this.toolTipDropZone_Popup);
             // 
             // DropZoneCS
             // 
