@@ -38,14 +38,14 @@ internal class Log
 
 		if (!(string.IsNullOrWhiteSpace(pathLog)))
 		{
-			string Path = System.IO.Path.GetDirectoryName(pathLog);
-			if (!(Directory.Exists(Path)))
+			string folder = Path.GetDirectoryName(pathLog);
+			if (!(Directory.Exists(folder)))
 			{
 				try
 				{
-					if (!string.IsNullOrEmpty(Path))
+					if (!string.IsNullOrEmpty(folder))
 					{
-						Directory.CreateDirectory(Path);
+						Directory.CreateDirectory(folder);
 					}
 				}
 				catch
@@ -60,8 +60,6 @@ internal class Log
 					using (StreamWriter w = new StreamWriter(new FileStream(pathLog, FileMode.Append, FileAccess.Write)))
 					{
 						w.WriteLine(error);
-						w.Close();
-                        w.Dispose();
 					}
 				}
 				else
@@ -69,8 +67,6 @@ internal class Log
 					using (StreamWriter w = new StreamWriter(new FileStream(pathLog, FileMode.Create, FileAccess.Write)))
 					{
 						w.WriteLine(error);
-						w.Close();
-                        w.Dispose();
 					}
 				}
 
@@ -253,12 +249,12 @@ public class Job : IDisposable
 					}
 				case "%ORIGNAME%":
 					{
-						strResult = strResult.Replace(key, System.IO.Path.GetFileNameWithoutExtension(fullName));
+						strResult = strResult.Replace(key, Path.GetFileNameWithoutExtension(fullName));
 						continue;
 					}
 				case "%ORIGEXT%":
 					{
-						strResult = strResult.Replace(key, System.IO.Path.GetExtension(fullName).Replace(".", ""));
+						strResult = strResult.Replace(key, Path.GetExtension(fullName).Replace(".", ""));
 						continue;
 					}
 				case "%JOB_NAME%":
@@ -278,10 +274,10 @@ public class Job : IDisposable
 		{
 			// Each character that is invalid in a file name becomes '_', so separators such as '\'
 			// and ':' are flattened too.
-			strResult = System.IO.Path.GetInvalidFileNameChars().Aggregate(strResult, (current, invalidChar) => current.Replace(invalidChar.ToString(), "_"));
+			strResult = Path.GetInvalidFileNameChars().Aggregate(strResult, (current, invalidChar) => current.Replace(invalidChar.ToString(), "_"));
 		}
 
-		return checkPath ? System.IO.Path.GetInvalidPathChars().Aggregate(strResult, (current, invalidChar) => current.Replace(invalidChar.ToString(), "_")) : strResult;
+		return checkPath ? Path.GetInvalidPathChars().Aggregate(strResult, (current, invalidChar) => current.Replace(invalidChar.ToString(), "_")) : strResult;
 	}
 
 	private string _error;
@@ -331,8 +327,8 @@ public class Job : IDisposable
 		InputFolder = inputFolder;
 		DeleteInFile = deleteInFile;
 		FilePath = filePath;
-		CurrentFileName = System.IO.Path.GetFileName(filePath);
-		DateAndTime = System.IO.File.GetLastWriteTime(filePath);
+		CurrentFileName = Path.GetFileName(filePath);
+		DateAndTime = File.GetLastWriteTime(filePath);
 
 		Profile = profile;
 		IsUserSettings = isUserSettings;
@@ -362,11 +358,7 @@ public class Job : IDisposable
 		bool bLocked;
 		try
 		{
-			using (FileStream Writer = File.OpenWrite(filePath))
-			{
-				Writer.Close();
-                Writer.Dispose();
-			}
+			File.OpenWrite(filePath).Dispose();
 
 			bLocked = false;
 		}
@@ -417,20 +409,19 @@ public class Job : IDisposable
 			{
 				try
 				{
-					var nUses = -1;
 					var fileName = Path.GetFileName(strFilePath);
 					var fileExt = Path.GetExtension(strFilePath).ToLower().TrimStart('.');
 					var jobData = new UploadJobData
 					{
 						Ext = fileExt,
 						SettingsName = Profile,
-						MaxPages = nUses,
+						MaxPages = -1,
 						Label = fileName,
 						FilePath = strFilePath,
 						Priority = 5,
 						GfiName = ""
 					};
-					UploadJobAsync(jobData);
+					UploadJob(jobData);
 					// Gives the service a second before the first status query.
 					System.Threading.Thread.Sleep(1000);
 					Int32 nStatus = GetStatus();
@@ -546,7 +537,7 @@ public class Job : IDisposable
 				if (JobsDispatcher.SendByEmail)
 				{
 					string strMailPath = Program.GetEMailPath();
-					System.Collections.Generic.List<string> arrFiles = new System.Collections.Generic.List<string>
+					List<string> arrFiles = new List<string>
 					{
 						FilePath
 					};
@@ -603,8 +594,7 @@ public class Job : IDisposable
 		{
 			try
 			{
-				Int32 resultTwo = client.GetStatus(JobGuId);
-				return resultTwo;
+				return client.GetStatus(JobGuId);
 			}
 			catch
 			{
@@ -619,28 +609,21 @@ public class Job : IDisposable
 	private static int _uploadCounter = 0;
 
 
-	private void UploadJobAsync(object data)
+	private void UploadJob(UploadJobData uploadJobData)
 	{
 		IncrementUploadCounter();
 		try
 		{
-			var uploadJobData = data as UploadJobData;
 			if (uploadJobData != null)
 			{
 				var filePath = uploadJobData.FilePath;
-				try
-				{
-					JobResult result = client.UploadJobEx8(uploadJobData.Ext.ToUpper(), uploadJobData.SettingsName
-						, uploadJobData.GfiName, uploadJobData.MaxPages, uploadJobData.AdditionalOutput, "", uploadJobData.Label
-						, uploadJobData.Priority, System.IO.File.ReadAllBytes(filePath));
+				JobResult result = client.UploadJobEx8(uploadJobData.Ext.ToUpper(), uploadJobData.SettingsName
+					, uploadJobData.GfiName, uploadJobData.MaxPages, uploadJobData.AdditionalOutput, "", uploadJobData.Label
+					, uploadJobData.Priority, File.ReadAllBytes(filePath));
 
-					if (!string.IsNullOrEmpty(result.JobGuid) && result.PageCount > 0)
-					{
-						JobGuId = result.JobGuid;
-					}
-				}
-				finally
+				if (!string.IsNullOrEmpty(result.JobGuid) && result.PageCount > 0)
 				{
+					JobGuId = result.JobGuid;
 				}
 			}
 		}
@@ -837,16 +820,16 @@ internal class JobsDispatcher
 
 		while (true)
 		{
-			bool bContinue = true;
+			bool allThreadsEnded = true;
 			for (int i = 0; i < threads.Length; i++)
 			{
 				if (threads[i].IsAlive)
 				{
-					bContinue = false;
+					allThreadsEnded = false;
 					break;
 				}
 			}
-			if (bContinue)
+			if (allThreadsEnded)
 			{
 				break;
 			}
@@ -924,8 +907,8 @@ internal class JobsDispatcher
 					lock (errors)
 					{
 						errors.Add(error);
-						Log EventLog = new Log();
-						EventLog.AddRecord(LogPath, error);
+						Log eventLog = new Log();
+						eventLog.AddRecord(LogPath, error);
 					}
 				}
 				break;
@@ -985,7 +968,7 @@ internal class JobsDispatcher
 					}
 				}
 				// Released only after its state and retry time are updated.
-				job.Working = false;    //MyRelease job
+				job.Working = false;
 			}
 		}
 	}
@@ -1025,8 +1008,8 @@ internal class JobsDispatcher
 					lock (errors)
 					{
 						errors.Add(errEvent.FullDescription);
-						Log EventLog = new Log();
-						EventLog.AddRecord(LogPath, errEvent.FullDescription);
+						Log eventLog = new Log();
+						eventLog.AddRecord(LogPath, errEvent.FullDescription);
 					}
 				}
 			}
